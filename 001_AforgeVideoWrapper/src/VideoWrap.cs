@@ -347,6 +347,9 @@ namespace AforgeVideoWrapper
         }
         public void stop()
         {
+            this.pause();
+            //retour à la première image, publiée pour que l'appelant affiche le début de la vidéo
+            this.AtteindreFrame(0);
         }
         private  static Bitmap sousdefbitmap(Bitmap  lebitmap1)
         {
