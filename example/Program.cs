@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using AforgeVideoWrapper;
+using VideoCapture;
 
 namespace Example
 {
@@ -16,8 +18,11 @@ namespace Example
                 case "video":
                     Video(args[1]);
                     break;
+                case "webcam":
+                    Webcam();
+                    break;
                 default:
-                    Console.WriteLine("usage : Example.exe video FICHIER");
+                    Console.WriteLine("usage : Example.exe video FICHIER | webcam");
                     break;
             }
         }
@@ -44,6 +49,36 @@ namespace Example
             lecteur.StopLectureEvent += (s, e) => fin.Set();
             fin.WaitOne();
             Console.WriteLine("fin de la lecture");
+        }
+
+        /// <summary>
+        /// Liste les webcams et leurs modes, prévisualise la webcam 0 une seconde puis l'enregistre
+        /// deux secondes dans le fichier webcam0.
+        /// </summary>
+        static void Webcam()
+        {
+            Videocapture capture = new Videocapture("FFMPEG", 1000000);
+            List<string> webcams = capture.getCamList();
+            Console.WriteLine(webcams.Count + " webcam(s)");
+            for (int i = 0; i < webcams.Count; i++)
+            {
+                Console.WriteLine(i + " : " + webcams[i]);
+                foreach (string mode in capture.listerproprietewebcam(i))
+                    Console.WriteLine("    " + mode);
+            }
+            if (webcams.Count == 0) return;
+
+            capture.Startpreview(0, 0, 0);
+            Thread.Sleep(1000);
+            capture.StopPreview();
+            Console.WriteLine("prévisualisation d'une seconde : " + capture.nbimageslues + " images");
+
+            capture.Startpreview(0, 0, 2);
+            Thread.Sleep(2000);
+            capture.StopPreview();
+            //le fichier est fermé 200 ms après l'arrêt
+            Thread.Sleep(1000);
+            Console.WriteLine("enregistrement de deux secondes : " + capture.nbimageslues + " images, fichier webcam0 : " + new VideoWrap().NbFrameVideo("webcam0") + " images");
         }
     }
 }

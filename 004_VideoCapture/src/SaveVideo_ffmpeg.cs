@@ -28,6 +28,8 @@ namespace VideoCapture
 
         public void arretenregistrvideo(Boolean Threadmodeon=true)
         {
+            // The writer open now is the one closed, even if a new recording replaces it meanwhile.
+            AForge.Video.FFMPEG.VideoFileWriter writerencours = writervideo;
             if (Threadmodeon == true)
             {
                 (new Thread(() =>
@@ -36,8 +38,8 @@ namespace VideoCapture
                     // is closed; by default this runs on a new thread and the caller does not
                     // wait.
                     Thread.Sleep(200);
-                    writervideo.Close();
-                    writervideo.Dispose();
+                    writerencours.Close();
+                    writerencours.Dispose();
 
                 })).Start();
             }

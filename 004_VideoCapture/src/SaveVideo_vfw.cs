@@ -45,12 +45,13 @@ namespace VideoCapture
 
         public void arretenregistrvideo()
         {
-            
+            // The writer open now is the one closed, even if a new recording replaces it meanwhile.
+            AVIWriter writerencours = VFWriter;
             (new Thread(() =>
             {
                 // The 200 ms pause lets a frame being added finish before the file is closed.
                 Thread.Sleep(200);
-                VFWriter.Close();
+                writerencours.Close();
 
             })).Start();
 

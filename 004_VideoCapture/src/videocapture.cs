@@ -107,13 +107,13 @@ namespace VideoCapture
         {
             if (DeviceExist & camselect >= 0)
             {
+                // The running source is stopped before the new one takes its place.
+                CloseVideoSource();
 
                 videoSource = new VideoCaptureDevice(videoDevices[camselect].MonikerString);
                 videoSource.VideoResolution = videoSource.VideoCapabilities[proprietewebcam];
 
                 videoSource.NewFrame += new NewFrameEventHandler(VideoSource_NewFrame);
-                // This is called before the new source starts, so it stops nothing here.
-                CloseVideoSource();
 
                 if (enregistrer >0)
                 {
@@ -145,11 +145,10 @@ namespace VideoCapture
                 {
                     CloseVideoSource();
 
-                    // The flag is not cleared here, so a later call to Stoprecord closes the same
-                    // writer a second time.
                     if (enregistrementvideoencours)
                     {
-                        
+                        // Cleared as Stoprecord does, so a later preview writes nothing.
+                        enregistrementvideoencours = false;
                         if (typeenregistreur == "VFW")
                             Lenregistreurvideovfw.arretenregistrvideo();
                         else
