@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.IO;
+using System.Net;
 using AforgeVideoWrapper;
+using GoproAssembly;
 using VideoCapture;
 
 namespace Example
@@ -21,8 +24,11 @@ namespace Example
                 case "webcam":
                     Webcam();
                     break;
+                case "gopro":
+                    Gopro(args[1]);
+                    break;
                 default:
-                    Console.WriteLine("usage : Example.exe video FICHIER | webcam");
+                    Console.WriteLine("usage : Example.exe video FICHIER | webcam | gopro MOTDEPASSE");
                     break;
             }
         }
@@ -79,6 +85,28 @@ namespace Example
             //le fichier est fermé 200 ms après l'arrêt
             Thread.Sleep(1000);
             Console.WriteLine("enregistrement de deux secondes : " + capture.nbimageslues + " images, fichier webcam0 : " + new VideoWrap().NbFrameVideo("webcam0") + " images");
+        }
+
+        /// <summary>
+        /// Avec la caméra à l'écoute sur cette machine : démarre et arrête un enregistrement, liste
+        /// les enregistrements et télécharge le premier dans le dossier courant.
+        /// </summary>
+        static void Gopro(string mdp)
+        {
+            GoproCommandList.AdresseIP = "127.0.0.1";
+            GoproCommandList.Mdp = mdp;
+            Console.WriteLine("début d'enregistrement : " + GoproLink.commandepourgopro(GoproCommandList.GoprocommandToString(nomdecommande.Debvideo)));
+            Thread.Sleep(1000);
+            Console.WriteLine("fin d'enregistrement : " + GoproLink.commandepourgopro(GoproCommandList.GoprocommandToString(nomdecommande.Finvideo)));
+
+            List<string> enregistrements = GoproLink.listeenregistrements(GoproCommandList.ADRESSEVIDEOS);
+            Console.WriteLine("enregistrements : " + string.Join(", ", enregistrements));
+            if (enregistrements.Count == 0) return;
+
+            WebClient client = GoproLink.telecharg1fichier(GoproCommandList.ADRESSEVIDEOS + enregistrements[0], enregistrements[0]);
+            while (client.IsBusy) Thread.Sleep(50);
+            client.Dispose();
+            Console.WriteLine("téléchargé : " + enregistrements[0] + " (" + new FileInfo(enregistrements[0]).Length + " octets)");
         }
     }
 }

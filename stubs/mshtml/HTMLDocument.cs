@@ -18,7 +18,7 @@ namespace mshtml
 
         public void write(params object[] psarray)
         {
-            document.LoadHtml(string.Concat(document.DocumentNode.OuterHtml, string.Concat(psarray)));
+            document.LoadHtml(string.Concat(psarray));
         }
     }
 

@@ -10,12 +10,17 @@ namespace GoproAssembly
         /// <summary>
         /// The command names and query strings are appended directly after the trailing slash.
         /// </summary>
-        public const string ADRESSEGOPRO = "http://10.5.5.9/camera/";
-        public const string ADRESSEVIDEOS = "http://10.5.5.9:8080/DCIM/100GOPRO/";
+        public static string ADRESSEGOPRO { get { return "http://" + AdresseIP + "/camera/"; } }
+        public static string ADRESSEVIDEOS { get { return "http://" + AdresseIP + ":8080/DCIM/100GOPRO/"; } }
         /// <summary>
         /// Fixed address of the first recording only; other files must come from the listing.
         /// </summary>
-        public const string ADRESSEVIDEO1 = "http://10.5.5.9:8080/DCIM/100GOPRO/GOPR0001.MP4";
+        public static string ADRESSEVIDEO1 { get { return ADRESSEVIDEOS + "GOPR0001.MP4"; } }
+
+        /// <summary>
+        /// adresse IP du gopro
+        /// </summary>
+        public static string AdresseIP = "10.5.5.9";
 
         /// <summary>
         /// mot de passe du gopro

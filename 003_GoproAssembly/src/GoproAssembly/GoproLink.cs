@@ -24,14 +24,14 @@ namespace GoproAssembly
             // reported only as false.
             try
             {
-                // Only the request matters; the response stream is never read or closed here.
+                // Only the request matters; the response stream is closed unread.
                 using (var client = new WebClient())
                 {
                     //on coupe le proxy sinon on peut pas envoyer de commandes
                     client.Proxy = null;
          
                     //on envoie la commande vers le gopro
-                    client.OpenRead(GoproCommandList.ADRESSEGOPRO + lacommande);
+                    client.OpenRead(GoproCommandList.ADRESSEGOPRO + lacommande).Close();
 
                 }
                 //si pas d'erreur c'est ok
