@@ -221,8 +221,9 @@ namespace LandaRo
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Attached here rather than in XAML, so selections made while the constructor runs
-            // ActualiserListeWebcamSelect do not trigger this handler.
+            // ActualiserListeWebcamSelect do not trigger these handlers.
             listwebcamlstbx.SelectionChanged += new SelectionChangedEventHandler(listwebcamlstbx_SelectionChanged);
+            listparamlstbx.SelectionChanged += new SelectionChangedEventHandler(listparamlstbx_SelectionChanged);
             camactivechkbox.IsChecked = CamActive;
             camactivesignale();
         }
