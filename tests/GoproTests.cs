@@ -50,7 +50,7 @@ namespace Tests
         }
 
         [Fact]
-        public void LesCommandesSeSuiventSansAttendre()
+        public async Task LesCommandesSeSuiventSansAttendre()
         {
             // Each response left open would hold one of the two connections allowed per host.
             var tache = Task.Run(() =>
@@ -58,7 +58,8 @@ namespace Tests
                 for (int i = 0; i < 4; i++)
                     Assert.True(Commande(nomdecommande.PreviewOn));
             });
-            Assert.True(tache.Wait(20000));
+            Assert.Same(tache, await Task.WhenAny(tache, Task.Delay(20000)));
+            await tache;
         }
 
         [Fact]

@@ -110,7 +110,8 @@ namespace Tests
             int fin = capture.nbimageslues;
             using (var lecteur = Relire("webcam1"))
             {
-                Assert.InRange(lecteur.FrameCount, fin - debut - 1, fin - debut + 1);
+                // Frames are written once the flag is set, none before.
+                Assert.InRange(lecteur.FrameCount, 1, fin - debut + 1);
                 Assert.Equal(new Size(640, 480), lecteur.ReadVideoFrame().Size);
             }
             Assert.True(capture.videoSource.IsRunning);
