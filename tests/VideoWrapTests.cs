@@ -59,7 +59,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UnFichierIlliblenDonneNiImagesNiFrequence()
+        public void UnFichierIllisibleNeDonneNiImagesNiFrequence()
         {
             string chemin = Path.GetTempFileName();
             File.WriteAllText(chemin, "pas une vidéo");
