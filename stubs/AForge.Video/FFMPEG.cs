@@ -33,6 +33,16 @@ namespace AForge.Video.FFMPEG
             return Process.Start(info);
         }
 
+        /// <summary>
+        /// ffmpeg encoding the raw frames written to its input into fichier, with the output
+        /// options given.
+        /// </summary>
+        internal static Process LancerEncodeur(string fichier, int width, int height, int frequence, string sortie)
+        {
+            return Lancer("ffmpeg", "-v error -y -f rawvideo -pix_fmt bgr24 -s " + width + "x" + height + " -r " + frequence
+                + " -i - " + sortie + " " + Argument(fichier), true);
+        }
+
         internal static string Argument(string chemin)
         {
             return "\"" + chemin.Replace("\"", "\\\"") + "\"";
@@ -161,9 +171,8 @@ namespace AForge.Video.FFMPEG
             Close();
             this.width = width;
             this.height = height;
-            string format = Path.GetExtension(fileName) == "" ? "-f avi " : "";
-            encodeur = FluxBrut.Lancer("ffmpeg", "-v error -y -f rawvideo -pix_fmt bgr24 -s " + width + "x" + height + " -r " + frameRate
-                + " -i - -c:v mpeg4 -b:v " + bitRate + " " + format + FluxBrut.Argument(fileName), true);
+            string format = Path.GetExtension(fileName) == "" ? "-f avi" : "";
+            encodeur = FluxBrut.LancerEncodeur(fileName, width, height, frameRate, "-c:v mpeg4 -b:v " + bitRate + " " + format);
         }
 
         public void WriteVideoFrame(Bitmap frame)

@@ -53,8 +53,7 @@ namespace AForge.Video.VFW
         {
             if (fichier == null) throw new IOException("An AVI file must be opened before adding frames.");
             if (encodeur == null)
-                encodeur = FluxBrut.Lancer("ffmpeg", "-v error -y -f rawvideo -pix_fmt bgr24 -s " + width + "x" + height + " -r " + FrameRate
-                    + " -i - " + (codec == null ? "-c:v rawvideo" : "-c:v mpeg4 -vtag " + codec) + " -f avi " + FluxBrut.Argument(fichier), true);
+                encodeur = FluxBrut.LancerEncodeur(fichier, width, height, FrameRate, (codec == null ? "-c:v rawvideo" : "-c:v mpeg4 -vtag " + codec) + " -f avi");
             FluxBrut.Ecrire(encodeur.StandardInput.BaseStream, frameImage, width, height);
         }
 
