@@ -119,6 +119,16 @@ namespace Tests
         }
 
         [Fact]
+        public void UneVideoA20ImagesSecondeSeLitImageParImageJusquALaFin()
+        {
+            var images = Lire(20, out VideoWrap lecteur, out ManualResetEvent fin);
+            Assert.True(fin.WaitOne(5000));
+            for (int i = 0; i < 11; i++)
+                Assert.Equal(new[] { i + 2, i + 1 }, images[i]);
+            Assert.Equal(11, images.Count);
+        }
+
+        [Fact]
         public void PauseEtStopArretentLesImages()
         {
             var images = Lire(30, out VideoWrap lecteur, out ManualResetEvent fin);

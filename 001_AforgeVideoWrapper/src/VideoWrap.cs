@@ -321,12 +321,13 @@ namespace AforgeVideoWrapper
         private FilmaXVers30imagesec combinaisonimagefrequence (int frequencevid,double vitesselect)
         {
             FilmaXVers30imagesec resultat = new FilmaXVers30imagesec();
-            double sec = 30;
-            // Seconds between displayed images at a 30 images per second base, scaled by the speed
-            // percentage. At 100 this is about 0.0333 s, and at 50 it is about 0.0667 s.
+            // Base of 30 images per second, or the video's own rate when it is lower.
+            double sec = Math.Min(30, frequencevid);
+            // Seconds between displayed images at that base, scaled by the speed percentage.
+            // At 30 images per second and 100 this is about 0.0333 s, and at 50 about 0.0667 s.
             double tempsentre2imdb=(1/sec)*100/ vitesselect;
-            // Integer division gives the number of frames advanced per tick. 60 gives 2, 30 gives
-            // 1, and rates below 30 give 0.
+            // Integer division gives the number of frames advanced per tick. 60 gives 2, 30 and
+            // rates below 30 give 1.
             resultat.intervalleimage = (int)(frequencevid / sec);
             // This uses the field freqdelavideo rather than the parameter. lecture passes that
             // same field, so the two values agree there.
