@@ -97,10 +97,13 @@ namespace Tests
             return images;
         }
 
-        [Fact]
-        public void LaLecturePublieLesImagesDansLOrdreJusquALaFin()
+        [Theory]
+        [InlineData(30)]
+        // Under 30 images/s, one image per tick at the video's own rate.
+        [InlineData(20)]
+        public void LaLecturePublieLesImagesDansLOrdreJusquALaFin(int frequence)
         {
-            var images = Lire(30, out VideoWrap lecteur, out ManualResetEvent fin);
+            var images = Lire(frequence, out VideoWrap lecteur, out ManualResetEvent fin);
             Assert.True(lecteur.Lectureencours);
             Assert.True(fin.WaitOne(5000));
             Assert.False(lecteur.Lectureencours);
@@ -116,16 +119,6 @@ namespace Tests
             Assert.True(fin.WaitOne(5000));
             Assert.Equal(new[] { 3, 5, 7, 9, 11 }, images.ConvertAll(i => i[0]));
             Assert.Equal(new[] { 2, 4, 6, 8, 10 }, images.ConvertAll(i => i[1]));
-        }
-
-        [Fact]
-        public void UneVideoA20ImagesSecondeSeLitImageParImageJusquALaFin()
-        {
-            var images = Lire(20, out VideoWrap lecteur, out ManualResetEvent fin);
-            Assert.True(fin.WaitOne(5000));
-            for (int i = 0; i < 11; i++)
-                Assert.Equal(new[] { i + 2, i + 1 }, images[i]);
-            Assert.Equal(11, images.Count);
         }
 
         [Fact]
