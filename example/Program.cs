@@ -59,7 +59,7 @@ namespace Example
 
         /// <summary>
         /// Liste les webcams et leurs modes, prévisualise la webcam 0 une seconde puis l'enregistre
-        /// deux secondes dans le fichier webcam0.
+        /// deux secondes dans le fichier webcam0.avi du dossier Videocapture.DossierdelavideoTemp.
         /// </summary>
         static void Webcam()
         {
@@ -84,7 +84,8 @@ namespace Example
             capture.StopPreview();
             //le fichier est fermé 200 ms après l'arrêt
             Thread.Sleep(1000);
-            Console.WriteLine("enregistrement de deux secondes : " + capture.nbimageslues + " images, fichier webcam0 : " + new VideoWrap().NbFrameVideo("webcam0") + " images");
+            string fichier = Path.Combine(Videocapture.DossierdelavideoTemp, "webcam0.avi");
+            Console.WriteLine("enregistrement de deux secondes : " + capture.nbimageslues + " images, fichier " + fichier + " : " + new VideoWrap().NbFrameVideo(fichier) + " images");
         }
 
         /// <summary>

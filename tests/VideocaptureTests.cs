@@ -10,8 +10,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Runs with the stand-in webcams; every recording goes to the file "webcam" + camera in the
-    /// current folder, so these tests run one after the other.
+    /// Runs with the stand-in webcams; every recording goes to the file "webcam" + camera + ".avi"
+    /// in Videocapture.DossierdelavideoTemp, so these tests run one after the other.
     /// </summary>
     public class VideocaptureTests : IDisposable
     {
@@ -31,6 +31,11 @@ namespace Tests
         int NbImages()
         {
             lock (images) return images.Count;
+        }
+
+        static string Fichier(int webcam)
+        {
+            return Path.Combine(Videocapture.DossierdelavideoTemp, "webcam" + webcam + ".avi");
         }
 
         /// <summary>
@@ -85,11 +90,12 @@ namespace Tests
         [Fact]
         public void LEnregistrementEcritChaqueImageJusquALArret()
         {
+            File.Delete(Fichier(0));
             capture.getCamList();
             capture.Startpreview(0, 1, 2);
             Thread.Sleep(700);
             capture.StopPreview();
-            using (var lecteur = Relire("webcam0"))
+            using (var lecteur = Relire(Fichier(0)))
             {
                 Assert.Equal(capture.nbimageslues, lecteur.FrameCount);
                 Assert.Equal(15, lecteur.FrameRate);
@@ -108,7 +114,7 @@ namespace Tests
             Thread.Sleep(500);
             capture.Stoprecord();
             int fin = capture.nbimageslues;
-            using (var lecteur = Relire("webcam1"))
+            using (var lecteur = Relire(Fichier(1)))
             {
                 // Frames are written once the flag is set, none before.
                 Assert.InRange(lecteur.FrameCount, 1, fin - debut + 1);

@@ -289,7 +289,7 @@ namespace LandaRo
                 }
                 else
                 {
-                    lacapturevideo.Lenregistreurvideoffmpeg.enregistrervideo(lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].FrameSize.Width, lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].FrameSize.Height, lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].AverageFrameRate, "webcam" + numwebcamchoisie.ToString());
+                    lacapturevideo.Lenregistreurvideoffmpeg.enregistrervideo(lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].FrameSize.Width, lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].FrameSize.Height, lacapturevideo.videoSource.VideoCapabilities[numcapabilitychoisi].AverageFrameRate, System.IO.Path.Combine(Videocapture.DossierdelavideoTemp, "webcam" + numwebcamchoisie.ToString() + ".avi"));
                 }
                 lacapturevideo.enregistrementvideoencours = true;
             }

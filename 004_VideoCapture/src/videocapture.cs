@@ -60,6 +60,8 @@ namespace VideoCapture
             // This field is static, so a new instance changes the value for every instance.
             coeffmpeg = coefencffmpeg;
             Lenregistreurvideoffmpeg = new SaveVideo_ffmpeg(coeffmpeg);
+            // The FFmpeg recordings go to this folder, which may not exist yet.
+            Directory.CreateDirectory(DossierdelavideoTemp);
 
         }
 
@@ -120,7 +122,7 @@ namespace VideoCapture
                     if (typeenregistreur=="VFW")
                              Lenregistreurvideovfw.enregistrervideo(videoSource.VideoCapabilities[proprietewebcam].FrameSize.Width, videoSource.VideoCapabilities[proprietewebcam].FrameSize.Height, videoSource.VideoCapabilities[proprietewebcam].AverageFrameRate, "webcam" + camselect);
                     else
-                            Lenregistreurvideoffmpeg.enregistrervideo(videoSource.VideoCapabilities[proprietewebcam].FrameSize.Width, videoSource.VideoCapabilities[proprietewebcam].FrameSize.Height, videoSource.VideoCapabilities[proprietewebcam].AverageFrameRate, "webcam" + camselect);
+                            Lenregistreurvideoffmpeg.enregistrervideo(videoSource.VideoCapabilities[proprietewebcam].FrameSize.Width, videoSource.VideoCapabilities[proprietewebcam].FrameSize.Height, videoSource.VideoCapabilities[proprietewebcam].AverageFrameRate, Path.Combine(DossierdelavideoTemp, "webcam" + camselect + ".avi"));
 
                     // When enregistrer is 1 the file is opened but this flag stays false, so no
                     // frames are written and neither stop method closes that file.
