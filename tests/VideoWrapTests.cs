@@ -83,13 +83,14 @@ namespace Tests
             Assert.Equal(new[] { new[] { 6, 5 }, new[] { 9, 8 }, new[] { 3, 2 } }, images);
         }
 
-        static List<int[]> Lire(int frequence, out VideoWrap lecteur, out ManualResetEvent fin)
+        static List<int[]> Lire(int frequence, out VideoWrap lecteur, out ManualResetEvent fin, bool frequencefixee = true, int dureegestionnaire = 0)
         {
             string chemin = EcrireVideo(12, frequence);
             lecteur = new VideoWrap();
+            if (dureegestionnaire > 0) lecteur.NouvImageEvent += (s, e) => Thread.Sleep(dureegestionnaire);
             var images = Ecouter(lecteur);
             lecteur.ouvrirvideo(chemin);
-            lecteur.freqdelavideo = lecteur.FreqVideo(chemin);
+            if (frequencefixee) lecteur.freqdelavideo = lecteur.FreqVideo(chemin);
             lecteur.lecture(100, 0);
             var arrivee = new ManualResetEvent(false);
             lecteur.StopLectureEvent += (s, e) => arrivee.Set();
@@ -98,12 +99,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(30)]
+        [InlineData(30, true, 0)]
         // Under 30 images/s, one image per tick at the video's own rate.
-        [InlineData(20)]
-        public void LaLecturePublieLesImagesDansLOrdreJusquALaFin(int frequence)
+        [InlineData(20, true, 0)]
+        // freqdelavideo left unset: ouvrirvideo sets it.
+        [InlineData(30, false, 0)]
+        // A handler slower than the timer: the ticks that come meanwhile are skipped, so each image
+        // is handled in full before the next one is read, and the end comes after the last one.
+        [InlineData(30, true, 100)]
+        public void LaLecturePublieLesImagesDansLOrdreJusquALaFin(int frequence, bool frequencefixee, int dureegestionnaire)
         {
-            var images = Lire(frequence, out VideoWrap lecteur, out ManualResetEvent fin);
+            var images = Lire(frequence, out VideoWrap lecteur, out ManualResetEvent fin, frequencefixee, dureegestionnaire);
             Assert.True(lecteur.Lectureencours);
             Assert.True(fin.WaitOne(5000));
             Assert.False(lecteur.Lectureencours);

@@ -37,6 +37,8 @@ namespace AforgeVideoWrapper
         }
         public VideoFileReader readerglobal = new VideoFileReader();
         Timer letimer;
+        // Held by the tick that is reading and publishing an image.
+        private readonly object verroulecture = new object();
         private int intervalledimage = 1;
         private double derniereimagelue;
         public int numimageencours;
@@ -63,6 +65,9 @@ namespace AforgeVideoWrapper
         //évènement qui est levé quand une timedEvent passe par là!!!////////////////////////////////
         private void OnTimedEvent(Object source, ElapsedEventArgs e)
         {
+            // A tick that comes while the previous one is still reading or publishing is skipped,
+            // so the reader and the counters are used by one tick at a time.
+            if (!System.Threading.Monitor.TryEnter(verroulecture)) return;
             Bitmap lebitmaplu = null;
             try
             {
@@ -108,6 +113,10 @@ namespace AforgeVideoWrapper
             {
 
             }
+            finally
+            {
+                System.Threading.Monitor.Exit(verroulecture);
+            }
         }
         //////////////////////////////////////////////////////////////////////////////////////////////////
         public void AtteindreFrame(int numframevise, bool raise_event = true)
@@ -139,14 +148,14 @@ namespace AforgeVideoWrapper
                             }
 
                             // With raise_event false, the reader is still advanced to the target
-                            // frame, but the last frame read is neither published nor disposed
-                            // here.
+                            // frame, and the last frame read is disposed without being published.
                             if (raise_event == true)//si le raise event est à false, on se contente de lire jusqu'à la bonne image mais ne la publie pas.
                                 if (bitmaplu != null)
                                 {
                                     RaiseNouvImageEvent((Bitmap)bitmaplu.Clone(), numimageencours);
                                     bitmaplu.Dispose();
                                 }
+                            if (raise_event == false && bitmaplu != null) bitmaplu.Dispose();
 
 
                         }
@@ -173,6 +182,7 @@ namespace AforgeVideoWrapper
                                     RaiseNouvImageEvent((Bitmap)bitmaplu.Clone(), numimageencours);
                                     bitmaplu.Dispose();
                                 }
+                                if (raise_event == false && bitmaplu != null) bitmaplu.Dispose();
                             }
                        
                         
@@ -285,7 +295,8 @@ namespace AforgeVideoWrapper
         {
             try
             {
-                // The address is stored before opening, so it stays set even if Open throws.
+                // The address is stored before opening, and cleared again if Open throws, so that
+                // seeks then do nothing.
                 AdresseDeLaVideoEnCours = adressedelavideo;
 
                 // The previous reader is released before the new file is opened, and the frame
@@ -295,11 +306,14 @@ namespace AforgeVideoWrapper
                 readerglobal = new VideoFileReader();
                 readerglobal.Open(adressedelavideo);
                 numimageencours = 0;
+                // The rate that lecture plays at, as a caller sets it with FreqVideo.
+                freqdelavideo = FreqVideo(adressedelavideo);
 
 
             }
             catch
             {
+                AdresseDeLaVideoEnCours = "";
             }
         }
         public void lecture(double vitessepourcent, int imagededepart=0)
@@ -389,9 +403,9 @@ namespace AforgeVideoWrapper
                 System.Windows.Media.ImageBrush viseur = new System.Windows.Media.ImageBrush();
                 long nblocalimagevid = lereaderlocal.FrameCount;
 
-                // The strict comparison requires offset plus length to stay below FrameCount.
+                // offset plus length may reach FrameCount, the range then ending at the last frame.
                 // Otherwise the result is an empty list.
-                if (offset + length < nblocalimagevid)
+                if (offset + length <= nblocalimagevid)
                 {
                     for (int i = 0; i < offset; i++)
                     {
@@ -440,7 +454,7 @@ namespace AforgeVideoWrapper
                 long nblocalimagevid = lereaderlocal.FrameCount;
                 
 
-                if (offset + length < nblocalimagevid)
+                if (offset + length <= nblocalimagevid)
                 {
                     Bitmap lebitmap = null;
                     for (int i = 0; i < offset; i++)
