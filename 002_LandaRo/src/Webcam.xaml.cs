@@ -43,6 +43,10 @@ namespace LandaRo
         public static string recMode = LandaRo.Properties.Settings.Default.RecMode;
         public static int coefffmpeg = 50000;
         private bool _camActive = true;
+        /// <summary>
+        /// Set by Unloaded, which takes this control off the capture's frames; Loaded puts it back.
+        /// </summary>
+        private bool imagesdesabonnees = false;
 
         public bool CamActive
         {
@@ -80,27 +84,37 @@ namespace LandaRo
 
         public void demmararretprevisu(bool debut, int numappareil, int proprietewebcam, int enregistrer = 0)
         {
-            try
+            // Called from the UI thread and from the resolution list's worker threads, so one start
+            // or stop runs at a time.
+            lock (lacapturevideo)
             {
-                if (debut)
+                try
                 {
-                    webcamencoursenvoi = false;
-                    lacapturevideo.Startpreview(numappareil, proprietewebcam, enregistrer);
+                    if (debut)
+                    {
+                        webcamencoursenvoi = false;
+                        lacapturevideo.Startpreview(numappareil, proprietewebcam, enregistrer);
+                    }
+                    else
+                    {
+                        lacapturevideo.StopPreview();
+                    }
                 }
-                else
-                {
-                    lacapturevideo.StopPreview();
-                }
+                catch { }
             }
-            catch { }
 
         }
 
         private void Lacapturevideo_ImageNouvEvent(object sender, BitmapEventArgs e)
         {
             // A copy of the current frame is taken so TempbitmapW is a separate object from the
-            // capture's bitmap.
-            TempbitmapW = (System.Drawing.Bitmap)lacapturevideo.Tempbitmap.Clone();
+            // capture's bitmap. The copy it replaces is released, under the lock that WebcamGal
+            // holds when it reads this camera's copy from another camera's thread.
+            lock (this)
+            {
+                if (TempbitmapW != null) TempbitmapW.Dispose();
+                TempbitmapW = (System.Drawing.Bitmap)lacapturevideo.Tempbitmap.Clone();
+            }
 
             if (System.Windows.Application.Current != null)
             {
@@ -110,7 +124,8 @@ namespace LandaRo
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(
                     new System.Threading.ThreadStart(() =>
                     {
-                        Lebitmapimage = lacapturevideo.BitmapToBitmapimage((System.Drawing.Bitmap)lacapturevideo.Tempbitmap.Clone());
+                        using (System.Drawing.Bitmap copie = (System.Drawing.Bitmap)lacapturevideo.Tempbitmap.Clone())
+                            Lebitmapimage = lacapturevideo.BitmapToBitmapimage(copie);
                     }));
             }
             // WebcamReadyEvent fires once per start: demmararretprevisu(true, ...) clears the
@@ -224,6 +239,12 @@ namespace LandaRo
             // ActualiserListeWebcamSelect do not trigger these handlers.
             listwebcamlstbx.SelectionChanged += new SelectionChangedEventHandler(listwebcamlstbx_SelectionChanged);
             listparamlstbx.SelectionChanged += new SelectionChangedEventHandler(listparamlstbx_SelectionChanged);
+            // After an Unloaded the frames reach this control again; WebcamGal restarts the preview.
+            if (imagesdesabonnees)
+            {
+                lacapturevideo.ImageNouvEvent += Lacapturevideo_ImageNouvEvent;
+                imagesdesabonnees = false;
+            }
             camactivechkbox.IsChecked = CamActive;
             camactivesignale();
         }
@@ -373,7 +394,11 @@ namespace LandaRo
             // Unsubscribing before stopping means frames arriving during shutdown no longer reach
             // this control.
             lacapturevideo.ImageNouvEvent -= Lacapturevideo_ImageNouvEvent;
-            lacapturevideo.StopPreview();
+            imagesdesabonnees = true;
+            // Loaded attaches the list handlers again.
+            listwebcamlstbx.SelectionChanged -= listwebcamlstbx_SelectionChanged;
+            listparamlstbx.SelectionChanged -= listparamlstbx_SelectionChanged;
+            demmararretprevisu(false, 0, 0, 0);
         }
     }
 

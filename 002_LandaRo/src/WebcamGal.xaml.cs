@@ -105,6 +105,9 @@ namespace LandaRo
             get { return _bitmapCombine; }
             set
             {
+                // Each image set here is made or copied for one frame, so the one replaced is
+                // released.
+                if ((_bitmapCombine != null) & (_bitmapCombine != value)) _bitmapCombine.Dispose();
                 _bitmapCombine = value;
 
             }
@@ -189,18 +192,20 @@ namespace LandaRo
                     if ((lalistwebcamobj[0].TempbitmapW != null) & (lalistwebcamobj[0].CamActive) &
                         (lalistwebcamobj[1].TempbitmapW != null) & (lalistwebcamobj[1].CamActive))
                     {
-                        BitmapCombine = MergeTwoImages(lalistwebcamobj[0].TempbitmapW, lalistwebcamobj[1].TempbitmapW, organisationEnregistrement);
+                        // The second camera replaces and releases its copy on its own thread, so it
+                        // is read under that camera's lock.
+                        lock (lalistwebcamobj[1]) BitmapCombine = MergeTwoImages(lalistwebcamobj[0].TempbitmapW, lalistwebcamobj[1].TempbitmapW, organisationEnregistrement);
                     }
                     else
                         {
-                        // With one camera missing or inactive, the other camera's frame is written
-                        // alone. If neither has a frame, BitmapCombine keeps its previous image
-                        // and that image is written again.
+                        // With one camera missing or inactive, a copy of the other camera's frame is
+                        // written alone. If neither has a frame, BitmapCombine keeps its previous
+                        // image and that image is written again.
                         if ((lalistwebcamobj[0].TempbitmapW == null) | (lalistwebcamobj[0].CamActive == false))
                            {
-                                if (lalistwebcamobj[1].CamActive)
+                                if ((lalistwebcamobj[1].CamActive) & (lalistwebcamobj[1].TempbitmapW != null))
                                    {
-                                    BitmapCombine = lalistwebcamobj[1].TempbitmapW;
+                                    lock (lalistwebcamobj[1]) BitmapCombine = (Bitmap)lalistwebcamobj[1].TempbitmapW.Clone();
                                   }
                         
                              }
@@ -208,7 +213,7 @@ namespace LandaRo
                             {
                                 if (lalistwebcamobj[0].CamActive)
                                   {
-                                     BitmapCombine = lalistwebcamobj[0].TempbitmapW;
+                                     BitmapCombine = (Bitmap)lalistwebcamobj[0].TempbitmapW.Clone();
                                   }
                              }
                             
@@ -217,7 +222,7 @@ namespace LandaRo
                 } 
                 else
                   {
-                     BitmapCombine = lalistwebcamobj[0].TempbitmapW;
+                     BitmapCombine = (Bitmap)lalistwebcamobj[0].TempbitmapW.Clone();
 
                   }
                
@@ -510,7 +515,7 @@ namespace LandaRo
                     if (EnregistreurGal.typeenregistreur == "VFW")
                     {
 
-                        EnregistreurGal.Lenregistreurvideovfw.enregistrervideo(DimWVcapture, DimHVcapture, this.framerate, "WebcamCopmbine");
+                        EnregistreurGal.Lenregistreurvideovfw.enregistrervideo(DimWVcapture, DimHVcapture, this.framerate, adressedufichier);
                     }
                     else
                     {
@@ -553,8 +558,9 @@ namespace LandaRo
 
             catch (Exception ex)
             {
-                // Failures are only written to the console, and the caller is not told.
+                // Failures are written to the console and passed on to the caller.
                 Console.WriteLine(ex.ToString());
+                throw;
 
             }
 
@@ -694,11 +700,11 @@ namespace LandaRo
 
                             lalistwebcamobj.Add(lawebcam);
 
+                            // Every camera sets its own bit of webcamprete.
+                            lawebcam.WebcamReadyEvent += new Webcam.WebcamReadyEventHandler(Lawebcam_WebcamReadyEvent);
 
-
-                            // Only the camera placed first hooks the frame and ready events, so a
-                            // merged frame is written once per frame of that camera and never once
-                            // per camera.
+                            // Only the camera placed first hooks the frame event, so a merged frame
+                            // is written once per frame of that camera and never once per camera.
                             switch (ordrenoediteur)
                             {
                                 case 0:
@@ -711,8 +717,6 @@ namespace LandaRo
                                         coldef2.Width = new GridLength(1, GridUnitType.Auto);
 
                                         lawebcam.lacapturevideo.ImageNouvEvent += new VideoCapture.Videocapture.ImageNouvHandler(Lacapturevideo_ImageNouvEvent);
-
-                                        lawebcam.WebcamReadyEvent += new Webcam.WebcamReadyEventHandler(Lawebcam_WebcamReadyEvent);
 
 
                                 break;
@@ -770,10 +774,11 @@ namespace LandaRo
         private void Lawebcam_WebcamReadyEvent(object sender, IntEventArgs e)
         {
             Webcam lawebcamexp = sender as Webcam;
-            // Sets this camera's slot bit. A value of 3 means slots 0 and 1 are both ready.
+            // Sets this camera's slot bit. A value of 3 means slots 0 and 1 are both ready; a lone
+            // camera may be in slot 1 when camera 0 is off.
             webcamprete = (byte)(webcamprete | (1 << (byte)(lawebcamexp.numWebcamPourAffichage)));
             //une seule ou toutes les webcams sont prêtes, lancement de l'enregistrement si le mode est automatique 
-            if ((webcamprete == 3) | ((lalistwebcamobj.Count == 1) & (webcamprete ==1)))
+            if ((webcamprete == 3) | ((lalistwebcamobj.Count == 1) & (webcamprete !=0)))
             {
                 RaiseToutesWebcamReadyEvent(1);
             }

@@ -22,9 +22,10 @@ namespace VideoCapture
 
             if (VFWriter != null)
             {
-                // Every recording from the same camera goes to the same file name, so a new
-                // recording overwrites the previous one.
-                string filename = this.DossierdelavideoTemp + Path.DirectorySeparatorChar + "videotest"+ identifiewebcam + ".avi";
+                // A full path, such as the one WebcamGal's recording is given, is used as it is.
+                // Otherwise every recording from the same camera goes to the same file name, so a
+                // new recording overwrites the previous one.
+                string filename = Path.IsPathRooted(identifiewebcam) ? identifiewebcam : this.DossierdelavideoTemp + Path.DirectorySeparatorChar + "videotest"+ identifiewebcam + ".avi";
 
 
                 try
