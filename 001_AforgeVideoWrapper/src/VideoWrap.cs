@@ -306,8 +306,9 @@ namespace AforgeVideoWrapper
                 readerglobal = new VideoFileReader();
                 readerglobal.Open(adressedelavideo);
                 numimageencours = 0;
-                // The rate that lecture plays at, as a caller sets it with FreqVideo.
-                freqdelavideo = FreqVideo(adressedelavideo);
+                // The rate that lecture plays at, rounded as FreqVideo does, from the reader just
+                // opened rather than by opening the file again.
+                freqdelavideo = (int)Math.Round(readerglobal.FrameRate / 10, MidpointRounding.AwayFromZero) * 10;
 
 
             }
